@@ -1,0 +1,17 @@
+using QuaraNo.Cms;
+using QuaraNo.Cms.Iso3166;
+using QuaraNo.Cms.Models;
+using QuaraNo.Cms.Validation;
+using QuaraNo.NawHelper.Entities;
+using QuaraNo.NawHelper.ViewModels;
+
+namespace QuaraNo.NawHelper
+{
+    /// <summary>
+    /// Adds nothing to NawCompanyRelatedModel.
+    /// </summary>
+    public class NawCompanyRelatedViewModel : NawCompanyRelatedModel
+    {
+
+    }
+}
