@@ -27,7 +27,7 @@ public static class INawHelperExtensions
 				SrvNawCompanyFields.DateEnd == null
 			);
 
-		SrvNawEntityCollection collection = entityHelper.FetchCollection<SrvNawEntity>(historicNaw);
+		List<SrvNawEntity> collection = entityHelper.FetchCollection<SrvNawEntity>(historicNaw);
 		foreach (SrvNawEntity? item in collection)
 		{
 			// Returns null on a history cycle; those links stay as they are.

@@ -3,7 +3,6 @@ using QuaraNo.Cms.Iso3166;
 using QuaraNo.Cms.Models;
 using QuaraNo.Cms.Validation;
 using QuaraNo.NawHelper.Entities;
-using QuaraNo.NawHelper.ViewModels;
 
 namespace QuaraNo.NawHelper
 {

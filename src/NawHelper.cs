@@ -12,8 +12,6 @@ using QuaraNo.Common.Threading;
 using QuaraNo.Cms.Session;
 using QuaraNo.Cms.Validation;
 using QuaraNo.NawHelper.Entities;
-using QuaraNo.NawHelper.Imports;
-using QuaraNo.NawHelper.Lucene;
 using QuaraNo.NawHelper.Thread;
 using QuaraNo.Orm;
 using QuaraNo.Orm.Entities;
@@ -22,7 +20,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace QuaraNo.NawHelper;
 
-public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl
+public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawHelper
     where T : class, INawModel, new()
 {
     public const string DefaultNawSource = "Manual";
@@ -32,9 +30,23 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl
     public readonly LuceneHelper LuceneHelper;
     public readonly PhoneNumberUtilWithCountry PhoneNumberUtilWithCountry;
     public readonly NawMessageThreadService NawMessageThreadService;
-    public readonly Common.Threading.ILock<SrvNawPropertySourceEntity, int> NawPropertySourceLock;
+    public readonly QuaraNo.Common.Threading.ILock<SrvNawPropertySourceEntity, int> NawPropertySourceLock;
 
     protected CacheMethodOutput<Dictionary<uint, string>> _cacheSource;
+
+    public NawHelper(INawMutationHandler<T> nawMutationHandler, LuceneHelper luceneHelper, PhoneNumberUtilWithCountry phoneNumberUtilWithCountry, NawMessageThreadService nawMessageThreadService, QuaraNo.Common.Threading.ILock<SrvNawPropertySourceEntity, int> nawPropertySourceLock)
+    {
+        NawMutationHandler = nawMutationHandler;
+        LuceneHelper = luceneHelper;
+        PhoneNumberUtilWithCountry = phoneNumberUtilWithCountry;
+        NawMessageThreadService = nawMessageThreadService;
+        NawPropertySourceLock = nawPropertySourceLock;
+        _cacheSource = new CacheMethodOutput<Dictionary<uint, string>>(() =>
+        {
+            using EntityHelper entityHelper = EntityHelper.Create();
+            return entityHelper.FetchCollection<SrvNawPropertySourceEntity>(SrvNawPropertySourceFields.DateRemoved == null).ToDictionary(s => s.Id, s => s.Label);
+        });
+    }
     public virtual void ForceUpdate()
     {
         _cacheSource.ForceUpdate();
@@ -62,7 +74,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl
 
     public virtual List<INawModel> Search(string query)
     {
-        return Indexer.QueryIndex(SearchQueryToModel(query)).Select(m => (INawModel)m).ToList();
+        return Indexer.QueryIndex((T)SearchQueryToModel(query)).Select(m => (INawModel)m).ToList();
     }
     public virtual List<M> Search<M>(string query) where M : INawModel
     {
@@ -580,7 +592,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl
             eventItems.Add(new MsgThreadSrvNawEntity()
             {
                 JsonDetails = JsonConvert.SerializeObject(GetDetails(entityHelper, naw.Id)),
-                State = naw.Inactive ?? false ? MsgThreadSrvNawState.Delete : (isNew ? MsgThreadSrvNawState.Add : MsgThreadSrvNawState.Update)
+                State = naw.Inactive ?? false ? MsgThreadSrvNawState.Delete : (isNew ? MsgThreadSrvNawState.Insert : MsgThreadSrvNawState.Update)
             });
 
             context.AddEvent(eventItems);

@@ -5,10 +5,8 @@ using QuaraNo.Cms.Entities;
 using QuaraNo.Cms.Lucene;
 using QuaraNo.Cms.Session;
 using QuaraNo.Cms.TrackMutations;
-using QuaraNo.Common.Collections;
 using QuaraNo.Common.Threading;
 using QuaraNo.Orm.Entities;
-using QuaraNo.Orm.Mappers;
 
 namespace QuaraNo.NawHelper;
 

@@ -5,7 +5,6 @@ using QuaraNo.Cms.Messaging;
 using QuaraNo.Common.Lucene;
 using QuaraNo.NawHelper.Entities;
 using QuaraNo.NawHelper.Models;
-using QuaraNo.NawHelper.ViewModels;
 using QuaraNo.Orm.Entities;
 
 namespace QuaraNo.NawHelper

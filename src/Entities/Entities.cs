@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using QuaraNo.Common;
 using QuaraNo.Cms.Entities;
 using QuaraNo.Orm.Entities;
-using QuaraNo.Cms.Widgets;
 
 namespace QuaraNo.NawHelper.Entities
 {

@@ -1,7 +1,6 @@
 using QuaraNo.Orm.Entities;
 using System;
 using QuaraNo.Cms.Messaging.Entities;
-using QuaraNo.Cms.Messaging.EventArgs;
 
 
 namespace QuaraNo.NawHelper.Entities

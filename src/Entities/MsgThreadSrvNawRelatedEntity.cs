@@ -1,6 +1,5 @@
 using QuaraNo.Orm.Entities;
 using QuaraNo.Cms.Messaging.Entities;
-using QuaraNo.Cms.Messaging.EventArgs;
 
 
 namespace QuaraNo.NawHelper.Entities

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using QuaraNo.Orm.Entities;
-using QuaraNo.NawHelper.Entities.CustomTypes;
 using QuaraNo.NawHelper.Common;
 using QuaraNo.NawHelper.Entities;
 

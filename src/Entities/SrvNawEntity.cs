@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using QuaraNo.Orm.Entities;
-using QuaraNo.NawHelper.Entities.CustomTypes;
 using QuaraNo.NawHelper.Common;
 using QuaraNo.NawHelper.Entities;
 
@@ -185,10 +184,8 @@ namespace QuaraNo.NawHelper.Entities
 		/// </summary>
 		public string PoZipcode			
 		{
-			// PoZipcode reads and writes the same Zipcode field as the Zipcode property. Setting
-			// either one changes the value the other returns.
-			get { return GetValue<string>(SrvNawFields.Zipcode.Field); }
-			set { base[SrvNawFields.Zipcode.Field] = value; }
+			get { return GetValue<string>(SrvNawFields.PoZipcode.Field); }
+			set { base[SrvNawFields.PoZipcode.Field] = value; }
 		}
 
 		/// <summary>
