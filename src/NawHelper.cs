@@ -874,9 +874,9 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
                         DateModified = DateTime.Now
                     };
                     entity.Save(helper);
+                    changedCounter++;
                 }
                 stored.Add(entity);
-                changedCounter++;
             }
         }
 
@@ -941,7 +941,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
                 // Only existing organisations are linked. Any other id is skipped and is not added
                 // to stored, so an old link to it is ended below.
                 companyEntity = entityHelper.FetchEntity<SrvNawEntity>(SrvNawFields.Id == company.Id & SrvNawFields.Nawtype == SrvNawNawtype.organisation);
-                storedCache.Add(companyEntity.Id);
+                storedCache.Add(company.Id.Value);
 
                 if (companyEntity.Exists())
                 {
@@ -1277,6 +1277,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         // the index and the duplicate queries, all of which filter on PkHistory == null.
         entityHelper.UpdateDirect(new SrvNawEntity { PkHistory = fkNawNew, DateModified = DateTime.Now }, SrvNawFields.Id == fkNawMerged);
         onRegisterUsage?.Invoke(SrvNawFields.PkHistory);
+        MergeThreadEvents(entityHelper, requestContext, context, fkNawMerged);
         MergeLeads(entityHelper, fkNawNew, fkNawMerged, onRegisterUsage);
         MergeNotEqual(entityHelper, fkNawNew, fkNawMerged, onRegisterUsage);
         MergeFollowups(entityHelper, fkNawNew, fkNawMerged, onRegisterUsage);
@@ -1465,7 +1466,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
                 )
             .AddJoin(new Join(JoinType.Left_outer_join, SrvNawNotequalFields.FkSrvNawLeft.Field, naw_left,
                                 new ConditionCollection(WhereCondition.Where)
-                                    .Add(new ConditionFieldEqual(WhereCondition.Where, SrvNawNotequalFields.FkSrvNawLeft.Field, naw_right))
+                                    .Add(new ConditionFieldEqual(WhereCondition.Where, SrvNawNotequalFields.FkSrvNawRight.Field, naw_right))
                     )
                 )
             .AddCondition(new Condition(naw_left_type, ConditionType.Equal, SrvNawNawtype.contact))
@@ -1486,22 +1487,22 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
             uint fkNawLeft = values.ByField<uint>(naw_left);
             uint fkNawRight = values.ByField<uint>(naw_right);
 
-            // This guards against rows with the same id even though the join already excludes
-            // them.
-            if (fkNawLeft == fkNawRight) return;
+            // The self-join yields each pair twice, as (A,B) and (B,A). Only the row with the
+            // smaller id left is taken, the order in which AddNotEqual stores a mark, so the join
+            // to the not-equal table sees the pair whichever way round it was marked.
+            if (fkNawLeft >= fkNawRight) return;
 
             var birthdayleft = values.ByField<DateTime?>(naw_left_birthday);
             var birthdayRight = values.ByField<DateTime?>(naw_right_birthday);
-            // A pair whose two birthdays fall on the same calendar date is skipped here. A pair
+            // A pair whose two known birthdays differ is skipped here, as Merge refuses it. A pair
             // with a missing birthday on either side is always kept.
             if (birthdayleft.HasValue && birthdayRight.HasValue)
             {
-                if (birthdayleft.Date() == birthdayRight.Date()) return;
+                if (birthdayleft.Date() != birthdayRight.Date()) return;
             }
 
-            // The self-join yields each pair twice, as (A,B) and (B,A). Looking up an existing
-            // model that holds both ids collapses them into one entry. The lookup is linear, so
-            // cost grows with the square of the result count.
+            // Looking up an existing model that holds both ids keeps one entry per pair. The
+            // lookup is linear, so cost grows with the square of the result count.
             NawDuplicationModel model = models.FirstOrDefault(m => m.Naw.Contains(fkNawLeft) && m.Naw.Contains(fkNawRight));
             if (model == null)
             {
@@ -1528,9 +1529,8 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         new SrvNawNotequalEntity()
         {
             // The pair is stored in a fixed order, with the smaller id on the left. For example,
-            // (42, 17) and (17, 42) are both saved as Left=17, Right=42. MatchNames joins only on
-            // FkSrvNawLeft = naw_left and FkSrvNawRight-free conditions, so keeping this order
-            // lets one row suppress the pair.
+            // (42, 17) and (17, 42) are both saved as Left=17, Right=42. MatchNames takes each pair
+            // with the smaller id left, so keeping this order lets one row suppress the pair.
             FkSrvNawLeft = Math.Min(fkNawLeft.Value, fkNawRight.Value),
             FkSrvNawRight = Math.Max(fkNawLeft.Value, fkNawRight.Value),
             DateModified = DateTime.Now

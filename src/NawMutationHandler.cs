@@ -36,9 +36,11 @@ public class NawMutationHandler<T> : DefaultMutationHandler<T>, INawMutationHand
         switch (mutation.TypeOfMutation)
         {
             case TypeOfMutation.Create:
+            case TypeOfMutation.Insert:
             case TypeOfMutation.Update:
-                // Assumes FkMutation has a value on create and update. A null value makes Value
-                // throw.
+            case TypeOfMutation.Merge:
+                // Assumes FkMutation has a value on create, insert, update and merge. A null value
+                // makes Value throw. A merged-away record has a PkHistory and leaves the index.
                 return HandleNawMutation(requestContext, mutation.FkMutation.Value);
             case TypeOfMutation.Delete:
                 DeleteNaw(mutation.FkMutation.Value);
