@@ -40,6 +40,7 @@ public class EntityHelper : IDisposable
     public void Dispose()
     {
         _transaction?.Rollback();
+        _transaction = null;
         _connection.Dispose();
     }
 
