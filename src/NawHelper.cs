@@ -511,11 +511,11 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         NawPropertySourceLock.DefaultWaitForLock(label.GetHashCode(), cancellation =>
         {
             executed = true;
-            // The lookup is by exact label among rows that are not removed. When there is no such
-            // row, a new source is built with the label normalised to the column's limits and is
+            // The lookup is by the label normalised to the column's limits among rows that are not
+            // removed. When there is no such row, a new source is built with that label and is
             // saved straight away, so the returned entity always has an Id.
             source = entityHelper.FetchEntity<SrvNawPropertySourceEntity>(
-                    SrvNawPropertySourceFields.Label == label &
+                    SrvNawPropertySourceFields.Label == label.NormalizeResponse(SrvNawPropertySourceFields.Label) &
                     SrvNawPropertySourceFields.DateRemoved == null) ??
             new SrvNawPropertySourceEntity()
             {
@@ -1556,7 +1556,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         (EntityProjector<NawCompanyRelatedProjectorModel> projector, Query query) = OverviewContactsProjections();
 
         query = query.AddCondition(SrvNawFields.PkHistory == null & SrvNawCompanyFields.FkSrvNawCompany == pager.FkNaw.Value).UsePager(pager);
-        if (pager?.Filter is { } filters)
+        if ((pager?.Filter ?? new()) is { } filters)
         {
             // By default only open relations are listed. IncludeHistory also shows ended ones,
             // which are marked Inactive through their DateEnd.
