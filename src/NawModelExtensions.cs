@@ -87,13 +87,14 @@ public static class NawModelExtensions
 		while (fkNaw.HasValue)
 		{
 			ICondition predicates = SrvNawFields.Id == fkNaw.GetValueOrDefault();
-			nawEntity = entityHelper.FetchEntity<SrvNawEntity>(predicates);
+			SrvNawEntity? found = entityHelper.FetchEntity<SrvNawEntity>(predicates);
 
 			// A missing record stops the walk; the previous record, if any, is still the answer.
-			if (!nawEntity.Exists())
+			if (!found.Exists())
 			{
 				break;
 			}
+			nawEntity = found;
 
 			if (resolved.Contains(nawEntity.Id))
 				throw new Exception("Fetching actual naw id loop detected");
