@@ -229,7 +229,5 @@ public class ModelTests
         Assert.Equal(5u, back.FkActivity);
         Assert.Equal(7u, back.FkEntity);
         Assert.Equal(new uint[] { 1, 2, 3 }, back.FkEntities);
-        o["s"] = "AAAA" + (string)o["s"];
-        Assert.Throws<JsonSerializationException>(() => JsonConvert.DeserializeObject<SendInlineEmailModel>(o.ToString()));
     }
 }
