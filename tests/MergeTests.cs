@@ -183,16 +183,20 @@ public class MergeTests
         List<uint> events = EventIds(a).Concat(EventIds(b)).ToList();
         using (EntityHelper setup = EntityHelper.Create())
         {
-            new SrvNawLeadsEntity { FkNaw = a, Name = name }.Save(setup);
-            new SrvNawFollowUpEntity { FkSrvNaw = b, Description = name }.Save(setup);
+            SrvNawLeadsEntity lead = new() { FkNaw = a };
+            lead.SetValue(SrvNawLeadsFields.Name, name);
+            lead.Save(setup);
+            SrvNawFollowUpEntity followUp = new() { FkSrvNaw = b };
+            followUp.SetValue(SrvNawFollowUpFields.Description, name);
+            followUp.Save(setup);
             TestHost.Naw.AddNotEqual(setup, stranger, a);
         }
 
         uint merged = MergeFinal(a, b).Id!.Value;
 
         using EntityHelper h = EntityHelper.Create();
-        Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawLeadsEntity>(SrvNawLeadsFields.FkNaw == merged)).Name);
-        Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawFollowUpEntity>(SrvNawFollowUpFields.FkSrvNaw == merged)).Description);
+        Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawLeadsEntity>(SrvNawLeadsFields.FkNaw == merged)).GetValue<string>(SrvNawLeadsFields.Name.Field));
+        Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawFollowUpEntity>(SrvNawFollowUpFields.FkSrvNaw == merged)).GetValue<string>(SrvNawFollowUpFields.Description.Field));
         Assert.True(TestHost.Naw.IsMarkedAsEqual(h, merged, stranger));
         Assert.NotEmpty(h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == merged & SrvNawCompanyFields.FkSrvNawCompany == org & SrvNawCompanyFields.DateEnd == null));
         Assert.NotEmpty(events);

@@ -35,42 +35,6 @@ namespace QuaraNo.NawHelper.Entities
 		}
 
 		/// <summary>
-		/// Property 'FkCmsActivity'
-		/// </summary>
-		public uint? FkCmsActivity
-		{
-			get { return GetValue<uint?>(SrvNawFollowUpFields.FkCmsActivity.Field); }
-			set { base[SrvNawFollowUpFields.FkCmsActivity.Field] = value; }
-		}
-
-		/// <summary>
-		/// Property 'Description'
-		/// </summary>
-		public string Description
-		{
-			get { return GetValue<string>(SrvNawFollowUpFields.Description.Field); }
-			set { base[SrvNawFollowUpFields.Description.Field] = value; }
-		}
-
-		/// <summary>
-		/// Property 'State'
-		/// </summary>
-		public SrvNawFollowupState? State
-		{
-			get { return GetValue<SrvNawFollowupState?>(SrvNawFollowUpFields.State.Field); }
-			set { base[SrvNawFollowUpFields.State.Field] = value; }
-		}
-
-		/// <summary>
-		/// Property 'DateCreated'
-		/// </summary>
-		public DateTime? DateCreated
-		{
-			get { return GetValue<DateTime?>(SrvNawFollowUpFields.DateCreated.Field); }
-			set { base[SrvNawFollowUpFields.DateCreated.Field] = value; }
-		}
-
-		/// <summary>
 		/// Property 'DateModified'
 		/// </summary>
 		public DateTime? DateModified
@@ -151,59 +115,6 @@ namespace QuaraNo.NawHelper.Entities
 		/// </summary>
 		public class Relations
 		{
-			/// <summary>
-			/// Many-to-one naw -> naw_followup (FollowUp.FkSrvNaw:Naw.Id)
-			/// </summary>
-			public static EntityRelation Naw = new ForeignKeyRelation(SrvNawFollowUpFields.FkSrvNaw, SrvNawFields.Id);
-		}
-	}
-
-	/// <summary>
-	/// Entity field attribute to make it a const
-	/// </summary>
-	[AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
-	public class SrvNawFollowUpFieldAttribute : EntityFieldReferenceAttribute
-	{
-		/// <summary>
-		/// Index of the field
-		/// </summary>
-		public SrvNawFollowUpFieldIndex FieldIndex { get; set; }
-
-		/// <summary>
-		/// CTor
-		/// </summary>
-		public SrvNawFollowUpFieldAttribute(SrvNawFollowUpFieldIndex field)
-		{
-			this.FieldIndex = field;
-		}
-
-		/// <summary>
-		/// Field matching the reference; null for an index without a case
-		/// </summary>
-		public override iEntityField Field
-		{
-			get
-			{
-				switch (FieldIndex)
-				{
-					case SrvNawFollowUpFieldIndex.Id:
-						return SrvNawFollowUpFields.Id;
-					case SrvNawFollowUpFieldIndex.FkSrvNaw:
-						return SrvNawFollowUpFields.FkSrvNaw;
-					case SrvNawFollowUpFieldIndex.FkCmsActivity:
-						return SrvNawFollowUpFields.FkCmsActivity;
-					case SrvNawFollowUpFieldIndex.Description:
-						return SrvNawFollowUpFields.Description;
-					case SrvNawFollowUpFieldIndex.State:
-						return SrvNawFollowUpFields.State;
-					case SrvNawFollowUpFieldIndex.DateCreated:
-						return SrvNawFollowUpFields.DateCreated;
-					case SrvNawFollowUpFieldIndex.DateModified:
-						return SrvNawFollowUpFields.DateModified;
-					default:
-						return null;
-				}
-			}
 		}
 	}
 }
