@@ -1114,6 +1114,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         EntityProjector<NawCustomerExportModel> projector = EntityProjector<NawCustomerExportModel>.CreateFromModel();
         Query query = new Query()
             .SetTable(SrvNawFields.Table)
+            .AddJoin(SrvNawFields.Relations.Phonenumbers, JoinType.Left_outer_join, SrvNawPhoneFields.DateRemoved == null)
             .AddCondition(SrvNawFields.CustomerNumber != null)
             .AddCondition(SrvNawFields.Inactive == null | SrvNawFields.Inactive == 0)
             .AddCondition(SrvNawFields.PkHistory == null)

@@ -253,6 +253,25 @@ public class SearchTests
         Assert.Equal(withMobile.Id, Assert.Single(TestHost.Naw.OverviewCustomers(new NawAutoloadModel { Page = i + 2, PageSize = 1 })).Id);
     }
 
+    [Fact]
+    public void OverviewCustomers_TakesACurrentNumberFromThePhoneTableOnceARecord()
+    {
+        uint n = 4_200_000_000u + (uint)Random.Shared.Next(0, 90_000_000);
+        NawRecord model = TestHost.Organisation(TestHost.Unique("K"));
+        model.CustomerNumber = n + 1;
+        model.Phonenumbers = new() { new() { Phonenumber = "0201234567" }, new() { Phonenumber = "0612345678" }, new() { Phonenumber = "0301234567" } };
+        NawRecord withNumbers = TestHost.Save(model);
+        withNumbers.Phonenumbers.RemoveAll(p => p.Phonenumber == "+31201234567");
+        TestHost.Naw.Save(TestHost.Request, withNumbers);
+        NawRecord next = Customer(n, null, "0687654321");
+
+        List<NawCustomerExportModel> all = TestHost.Naw.OverviewCustomers(new NawAutoloadModel { PageSize = 100000 });
+        int i = all.FindIndex(c => c.Id == withNumbers.Id);
+        Assert.Contains(all[i].Phone, new[] { "+31612345678", "+31301234567" });
+        Assert.Equal(next.Id, all[i + 1].Id);
+        Assert.Equal(next.Id, Assert.Single(TestHost.Naw.OverviewCustomers(new NawAutoloadModel { Page = i + 2, PageSize = 1 })).Id);
+    }
+
     private static NawRecord Customer(uint number, string phone, string mobile, bool inactive = false)
     {
         NawRecord model = TestHost.Organisation(TestHost.Unique("K"));
