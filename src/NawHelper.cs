@@ -1604,10 +1604,11 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
 
         return projector.Merge(entityHelper, query).FirstOrDefault();
     }
-    public NawCompanyRelatedModel CompanyRelationContactDetails(EntityHelper entityHelper, uint fkSrvNawContact)
+    public NawCompanyRelatedModel CompanyRelationContactDetails(EntityHelper entityHelper, uint fkSrvNawContact, uint? fkSrvNawRelated = null)
     {
         (EntityProjector<NawCompanyRelatedProjectorModel> projector, Query query) = OverviewContactsProjections();
         query = query.AddCondition(SrvNawCompanyFields.FkSrvNaw == fkSrvNawContact);
+        if (fkSrvNawRelated.HasValue) query.AddCondition(SrvNawCompanyFields.Id == fkSrvNawRelated);
         return projector.Merge(entityHelper, query).FirstOrDefault();
     }
 
@@ -1634,9 +1635,9 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
             related.FkPreferredPhone = model.FkPreferredPhone;
             return MsgThreadSrvNawRelatedState.Update;
         });
-        // The returned contact details come from the contact captured inside the callback. The
-        // result is null when the callback did not run.
-        return fkSrvNawContact.HasValue ? CompanyRelationContactDetails(entityHelper, fkSrvNawContact.Value) : null;
+        // The returned contact details are the updated link of the contact captured inside the
+        // callback. The result is null when the callback did not run.
+        return fkSrvNawContact.HasValue ? CompanyRelationContactDetails(entityHelper, fkSrvNawContact.Value, model.FkSrvNawRelated) : null;
     }
     protected virtual bool UpdateRelationshipInContext(EntityHelper entityHelper, CmsRequestContext RequestContext, NawCompanyRelatedModel model, Func<SrvNawCompanyEntity, SrvNawEntity, SrvNawEntity, MsgThreadSrvNawRelatedState> updateRelation)
     {

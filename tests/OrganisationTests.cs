@@ -114,8 +114,9 @@ public class OrganisationTests
         TestHost.Save(contact);
         uint? link = Contacts(second.Id, null).Single().FkSrvNawRelated;
 
-        TestHost.Naw.ContactUpdate(TestHost.Request, new NawCompanyRelatedModel { Id = second.Id, FkSrvNawRelated = link, Role = "Changed" });
+        NawCompanyRelatedModel updated = TestHost.Naw.ContactUpdate(TestHost.Request, new NawCompanyRelatedModel { Id = second.Id, FkSrvNawRelated = link, Role = "Changed" });
 
+        Assert.Equal((link, "Changed"), (updated.FkSrvNawRelated, updated.Role));
         Assert.Equal("Changed", Contacts(second.Id, null).Single().Role);
         Assert.Equal("First", Contacts(first.Id, null).Single().Role);
     }
