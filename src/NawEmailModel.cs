@@ -17,9 +17,7 @@ public class NawEmailModel
 	[SrvNawEmailField(SrvNawEmailFieldIndex.Id)]
 	public uint? Id { get; set; }
 
-	/// <summary>
-	/// Has no field mapping, so it is not filled by the projector.
-	/// </summary>
+	[SrvNawEmailField(SrvNawEmailFieldIndex.FkRole)]
 	public uint? FkRole { get; set; }
 
 	[SrvNawEmailField(SrvNawEmailFieldIndex.Email)]

@@ -12,10 +12,10 @@ public class NawPhonenumberModel
 	public uint? Id { get; set; }
 
 	/// <summary>
-	/// The role is read from the property tag id.
+	/// The role is read from the number's own role column, which holds the property tag id.
 	/// </summary>
 	[NawTranslate("naw_role")]
-	[SrvNawPropertyTagField(SrvNawPropertyTagFieldIndex.Id)]
+	[SrvNawPhoneField(SrvNawPhoneFieldIndex.FkRole)]
 	public uint? FkRole { get; set; }
 
 	[NawTranslate("naw_telefoonnummer")]

@@ -32,8 +32,8 @@ public class SaveTests
     {
         NawRecord contact = TestHost.Contact(surname, "J.", "Jan");
         contact.Prefix = "van";
-        contact.Phonenumbers = new() { new() { Phonenumber = "06 12345678" }, new() { Phonenumber = "+31 20 123 4567" } };
-        contact.EmailAddresses = new() { new() { Email = surname + "@a.example", IsDefault = true }, new() { Email = surname + "@b.example" } };
+        contact.Phonenumbers = new() { new() { Phonenumber = "06 12345678", FkRole = 1 }, new() { Phonenumber = "+31 20 123 4567" } };
+        contact.EmailAddresses = new() { new() { Email = surname + "@a.example", IsDefault = true, FkRole = 2 }, new() { Email = surname + "@b.example" } };
         contact.Tags = new() { TestHost.Unique("t"), TestHost.Unique("t") };
         if (organisation != null) contact.Companies = new() { new() { Id = organisation.Id } };
         return TestHost.Save(contact);
@@ -49,6 +49,7 @@ public class SaveTests
         Assert.Equal("Jan (J.) van " + surname, saved.Name);
         Assert.Equal(new[] { "+31201234567", "+31612345678" }, saved.Phonenumbers.Select(p => p.Phonenumber).OrderBy(p => p));
         Assert.Equal(surname + "@a.example", saved.EmailAddresses.Single(e => e.IsDefault == true).Email);
+        Assert.Equal((1u, 2u), (saved.Phonenumbers.Single(p => p.Phonenumber == "+31612345678").FkRole, saved.EmailAddresses.Single(e => e.IsDefault == true).FkRole));
         Assert.Equal(2, saved.EmailAddresses.Count);
         Assert.Equal(2, saved.Tags.Count);
         Assert.Equal(organisation.Id, Assert.Single(saved.Companies).Id);
@@ -138,7 +139,7 @@ public class SaveTests
         Assert.Equal(saved.Id, Naw.GetDetailsSearch(h, saved.Id).Id);
         Assert.Equal(saved.Id, Assert.Single(Naw.GetNawDetailsByEmail(h, surname + "@b.example")).Id);
         Assert.Equal(saved.Id, TestHost.Services.GetRequiredService<NawRecordHelper>().GetDetailsByCustomerNumber(h, saved.CustomerNumber.Value).Id);
-        Assert.Equal(2, Naw.GetNawEmailDetails(h, saved.Id.Value).Count);
+        Assert.Equal(new uint?[] { 2, null }, Naw.GetNawEmailDetails(h, saved.Id.Value).OrderBy(e => e.Email).Select(e => e.FkRole));
         Assert.Null(Naw.GetDetails(null));
         Assert.Null(Naw.GetDetails(h, uint.MaxValue));
     }
