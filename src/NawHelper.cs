@@ -1346,7 +1346,10 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         // Relations from every merged record are pooled, and then only the open ones (DateEnd
         // null) are rebuilt. They are deduplicated on a key of company, contact and role, with a
         // null role written as "none". For example, 9-5-manager and 9-5-none stay apart, while two
-        // 9-5-manager rows become one row whose DateStart is the earliest of the two.
+        // 9-5-manager rows become one row whose DateStart is the earliest of the two. A link that
+        // the merged record's own save already made from its Companies is kept and takes that
+        // DateStart, rather than being made a second time.
+        List<SrvNawCompanyEntity> current = entityHelper.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == fkNawNew & SrvNawCompanyFields.DateEnd == null);
         foreach (SrvNawCompanyEntity entity in collection
             .Concat(collectionFkNawCompany)
             .Where(r => !r.DateEnd.HasValue)
@@ -1360,7 +1363,9 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
             })
             .ToList())
         {
-            entity.Save(entityHelper);
+            SrvNawCompanyEntity existing = current.FirstOrDefault(c => c.FkSrvNawCompany == entity.FkSrvNawCompany && c.Role == entity.Role);
+            if (existing != null) existing.DateStart = entity.DateStart ?? existing.DateStart;
+            (existing ?? entity).Save(entityHelper);
             counter++;
         }
         return counter > 0;

@@ -178,7 +178,9 @@ public class MergeTests
         NawRecord first = Contact(name);
         first.Companies = new() { new NawRelatedCompanyModel { Id = org } };
         uint a = New(first);
-        uint b = New(Contact(name));
+        NawRecord second = Contact(name);
+        second.Companies = new() { new NawRelatedCompanyModel { Id = org } };
+        uint b = New(second);
         uint stranger = Person("Stranger");
         List<uint> events = EventIds(a).Concat(EventIds(b)).ToList();
         using (EntityHelper setup = EntityHelper.Create())
@@ -198,9 +200,12 @@ public class MergeTests
         Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawLeadsEntity>(SrvNawLeadsFields.FkNaw == merged)).GetValue<string>(SrvNawLeadsFields.Name.Field));
         Assert.Equal(name, Assert.Single(h.FetchCollection<SrvNawFollowUpEntity>(SrvNawFollowUpFields.FkSrvNaw == merged)).GetValue<string>(SrvNawFollowUpFields.Description.Field));
         Assert.True(TestHost.Naw.IsMarkedAsEqual(h, merged, stranger));
-        Assert.NotEmpty(h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == merged & SrvNawCompanyFields.FkSrvNawCompany == org & SrvNawCompanyFields.DateEnd == null));
+        Assert.Single(h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == merged & SrvNawCompanyFields.FkSrvNawCompany == org & SrvNawCompanyFields.DateEnd == null));
         Assert.NotEmpty(events);
         Assert.Subset(EventIds(merged).ToHashSet(), events.ToHashSet());
+        int count = EventIds(merged).Count;
+        TestHost.Naw.Save(TestHost.Request, TestHost.Naw.GetDetails(merged));
+        Assert.Equal(count, EventIds(merged).Count);
     }
 
     [Fact]
