@@ -204,17 +204,13 @@ public static class NawModelExtensions
 	#region Email
 	/// <summary>
 	/// The default from original wins over one from listToAdd; it is set again on the merged copy
-	/// because AsNew drops the flag.
+	/// because AsNew drops the flag, also when one side is empty.
 	/// </summary>
 	public static List<NawEmailModel>? Combine(this List<NawEmailModel>? original, List<NawEmailModel>? listToAdd)
 	{
 		if (original.IsEmpty() && listToAdd.IsEmpty()) return null;
 
-		if (original.IsEmpty() && !listToAdd.IsEmpty()) return listToAdd.AsNew();
-
-		if (!original.IsEmpty() && listToAdd.IsEmpty()) return original.AsNew();
-
-		List<NawEmailModel> found = original.AsNew().CombineIgnoreCase(listToAdd).ToList();
+		List<NawEmailModel> found = (original.AsNew() ?? new List<NawEmailModel>()).CombineIgnoreCase(listToAdd).ToList();
 		NawEmailModel? defaultAddress = original?.FirstOrDefault(o => o.IsDefault.GetValueOrDefault()) ?? listToAdd?.FirstOrDefault(a => a.IsDefault.GetValueOrDefault());
 		if (defaultAddress != null)
 		{

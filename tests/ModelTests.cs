@@ -154,6 +154,9 @@ public class ModelTests
         mails = new List<NawEmailModel> { new() { Email = "a@x.nl", IsDefault = true } }.Combine(new() { new() { Email = "b@x.nl", IsDefault = true } });
         Assert.Single(mails, m => m.IsDefault == true);
         Assert.Null(new List<NawEmailModel>().Combine(null));
+        List<NawEmailModel> withDefault = new() { new() { Email = "r1@x.nl" }, new() { Email = "r2@x.nl", IsDefault = true } };
+        Assert.Equal(new bool?[] { null, true }, ((List<NawEmailModel>)null).Combine(withDefault).Select(m => m.IsDefault));
+        Assert.Equal(new bool?[] { null, true }, withDefault.Combine(new()).Select(m => m.IsDefault));
 
         List<NawPhonenumberModel> phones = new List<NawPhonenumberModel> { new() { Id = 1, FkRole = 5, Phonenumber = "+31201234567" } }
             .Combine(new() { new() { Phonenumber = "+31201234567" }, new() { Phonenumber = "+31612345678" } });
