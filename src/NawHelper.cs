@@ -1166,6 +1166,8 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
             TaxNumber = naw1.TaxNumber ?? naw2.TaxNumber,
             ChamberOfCommerce = naw1.ChamberOfCommerce ?? naw2.ChamberOfCommerce,
             Iban = naw1.Iban ?? naw2.Iban,
+            BIC = naw1.BIC ?? naw2.BIC,
+            Blacklisted = naw1.Blacklisted ?? naw2.Blacklisted,
             BirthDay = naw1.BirthDay ?? naw2.BirthDay,
             BirthPlace = naw1.BirthPlace ?? naw2.BirthPlace,
             FkBirthCountry = naw1.FkBirthCountry ?? naw2.FkBirthCountry,

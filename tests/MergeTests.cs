@@ -120,6 +120,8 @@ public class MergeTests
         NawRecord second = Contact("Second", new DateTime(1970, 5, 5));
         second.Id = 9;
         second.City = "Utrecht";
+        second.BIC = "ABNANL2A";
+        second.Blacklisted = true;
         second.Tags = new() { "VIP", "new" };
         second.EmailAddresses = new() { new NawEmailModel { Email = "A@example.com" }, new NawEmailModel { Email = "b@example.com" } };
         second.Comment = "two";
@@ -128,7 +130,7 @@ public class MergeTests
 
         Assert.Null(merged.Id);
         Assert.Equal("First", merged.Surname);
-        Assert.Equal("Utrecht", merged.City);
+        Assert.Equal(("Utrecht", "ABNANL2A", true), (merged.City, merged.BIC, merged.Blacklisted));
         Assert.Equal(new DateTime(1970, 5, 5), merged.BirthDay);
         Assert.Equal(2, merged.Tags.Count);
         Assert.Equal(new[] { "a@example.com", "b@example.com" }, merged.EmailAddresses.Select(e => e.Email));
