@@ -1366,7 +1366,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
             .ToList())
         {
             SrvNawCompanyEntity existing = current.FirstOrDefault(c => c.FkSrvNawCompany == entity.FkSrvNawCompany && c.Role == entity.Role);
-            if (existing != null) existing.DateStart = entity.DateStart ?? existing.DateStart;
+            if (existing != null) existing.DateStart = entity.DateStart;
             (existing ?? entity).Save(entityHelper);
             counter++;
         }
