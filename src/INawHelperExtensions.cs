@@ -30,7 +30,7 @@ public static class INawHelperExtensions
 		List<SrvNawEntity> collection = entityHelper.FetchCollection<SrvNawEntity>(historicNaw);
 		foreach (SrvNawEntity? item in collection)
 		{
-			// Returns null on a history cycle; those links stay as they are.
+			// Returns null on a history cycle or a missing record; those links stay as they are.
 			uint? fkCurrentNaw = FindCurrentFkNaw(entityHelper, item.Id);
 			if (fkCurrentNaw.HasValue)
 			{
@@ -47,7 +47,7 @@ public static class INawHelperExtensions
 	}
 
 	/// <summary>
-	/// Walks PkHistory to the end of the chain; null when a record repeats.
+	/// Walks PkHistory to the end of the chain; null when a record repeats or is missing.
 	/// </summary>
 	private static uint? FindCurrentFkNaw(EntityHelper entityHelper, uint fkNaw)
 	{
@@ -56,6 +56,7 @@ public static class INawHelperExtensions
 		while (true)
 		{
 			nawEntity = entityHelper.FetchEntity<SrvNawEntity>(SrvNawFields.Id == fkNaw);
+			if (nawEntity == null) break;
 			if (resolved.Contains(nawEntity.Id))
 				return null;
 			if (!nawEntity.PkHistory.HasValue) break;

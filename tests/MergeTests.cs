@@ -299,17 +299,19 @@ public class MergeTests
         uint middle = Org("Mid");
         uint current = Org("Cur");
         uint loop = Org("Loop");
+        uint dangling = Org("Dangling");
         NawRecord contact = Contact(TestHost.Unique("Linked"));
-        contact.Companies = new() { new NawRelatedCompanyModel { Id = old }, new NawRelatedCompanyModel { Id = loop } };
+        contact.Companies = new() { new NawRelatedCompanyModel { Id = old }, new NawRelatedCompanyModel { Id = loop }, new NawRelatedCompanyModel { Id = dangling } };
         uint c = New(contact);
         SetHistory(old, middle);
         SetHistory(middle, current);
         SetHistory(loop, loop);
+        SetHistory(dangling, uint.MaxValue);
 
         TestHost.Naw.CorrectCompanyRelations();
 
         using EntityHelper h = EntityHelper.Create();
         List<uint?> targets = h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == c).Select(l => l.FkSrvNawCompany).ToList();
-        Assert.Equal(new uint?[] { current, loop }.OrderBy(i => i), targets.OrderBy(i => i));
+        Assert.Equal(new uint?[] { current, loop, dangling }.OrderBy(i => i), targets.OrderBy(i => i));
     }
 }
