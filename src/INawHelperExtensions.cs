@@ -38,7 +38,7 @@ public static class INawHelperExtensions
 					{
 						FkSrvNawCompany = fkCurrentNaw
 					},
-					SrvNawCompanyFields.FkSrvNawCompany == item.Id
+					SrvNawCompanyFields.FkSrvNawCompany == item.Id & SrvNawCompanyFields.DateEnd == null
 				);
 			}
 		}

@@ -303,6 +303,11 @@ public class MergeTests
         NawRecord contact = Contact(TestHost.Unique("Linked"));
         contact.Companies = new() { new NawRelatedCompanyModel { Id = old }, new NawRelatedCompanyModel { Id = loop }, new NawRelatedCompanyModel { Id = dangling } };
         uint c = New(contact);
+        NawRecord left = Contact(TestHost.Unique("Left"));
+        left.Companies = new() { new NawRelatedCompanyModel { Id = old } };
+        left = TestHost.Save(left);
+        left.Companies = new();
+        TestHost.Save(left);
         SetHistory(old, middle);
         SetHistory(middle, current);
         SetHistory(loop, loop);
@@ -313,5 +318,6 @@ public class MergeTests
         using EntityHelper h = EntityHelper.Create();
         List<uint?> targets = h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == c).Select(l => l.FkSrvNawCompany).ToList();
         Assert.Equal(new uint?[] { current, loop, dangling }.OrderBy(i => i), targets.OrderBy(i => i));
+        Assert.Equal(old, Assert.Single(h.FetchCollection<SrvNawCompanyEntity>(SrvNawCompanyFields.FkSrvNaw == left.Id)).FkSrvNawCompany);
     }
 }
