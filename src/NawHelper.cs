@@ -922,7 +922,8 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
                 SrvNawEntity companyEntity = null;
 
                 // When manual companies are allowed, an entry without an id creates a new
-                // organisation first, and its id is written back into the model.
+                // organisation first, and its id is written back into the model; otherwise such
+                // an entry is skipped.
                 if (AllowManualAddedCompanies && !company.Id.HasValue)
                 {
                     companyEntity = InlineAddedCompany(entityHelper, company);
@@ -933,7 +934,7 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
                 {
                     continue;
                 }
-                else if (storedCache.Contains(company.Id.Value))
+                else if (!company.Id.HasValue || storedCache.Contains(company.Id.Value))
                 {
                     continue;
                 }

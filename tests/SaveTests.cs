@@ -145,6 +145,19 @@ public class SaveTests
     }
 
     [Fact]
+    public void CompanyEntriesThatAreNoOrganisationAreSkipped()
+    {
+        NawRecord organisation = TestHost.Save(TestHost.Organisation(TestHost.Unique("Org")));
+        NawRecord person = TestHost.Save(TestHost.Contact(TestHost.Unique("Person")));
+        NawRecord contact = TestHost.Contact(TestHost.Unique("Skip"));
+        contact.Companies = new() { new() { Id = uint.MaxValue }, new() { Id = person.Id }, new() { Name = "No id" }, new() { Id = organisation.Id } };
+
+        NawRecord saved = TestHost.Save(contact);
+
+        Assert.Equal(organisation.Id, Assert.Single(saved.Companies).Id);
+    }
+
+    [Fact]
     public void NumbersHeldByAnotherActiveRecordAreRefused()
     {
         uint number = (uint)Random.Shared.Next(10000000, 99999999);
