@@ -88,7 +88,10 @@ namespace QuaraNo.NawHelper.Entities
       /// </summary>
       public static QuaraNo.Orm.Entities.EntityRelation Events = new QuaraNo.Orm.Entities.ForeignKeyRelation(QuaraNo.NawHelper.Entities.MsgThreadSrvNawRelatedFields.FkThreadEvent, QuaraNo.Cms.Messaging.Entities.MsgThreadEventFields.Id);
 
-      public static QuaraNo.Orm.Entities.EntityRelation Related = new QuaraNo.Orm.Entities.ForeignKeyRelation(QuaraNo.NawHelper.Entities.MsgThreadSrvNawRelatedFields.FkSrvNawOrganisation, QuaraNo.NawHelper.Entities.MsgThreadSrvNawRelatedFields.Id);
+      /// <summary>
+      /// Links the related field to the Id of the company link row in the srv_naw_company table.
+      /// </summary>
+      public static QuaraNo.Orm.Entities.EntityRelation Related = new QuaraNo.Orm.Entities.ForeignKeyRelation(QuaraNo.NawHelper.Entities.MsgThreadSrvNawRelatedFields.FkSrvNawRelated, QuaraNo.NawHelper.Entities.SrvNawCompanyFields.Id);
 
       /// <summary>
       /// Links the contact field to the Id of a row in the srv_naw table.
