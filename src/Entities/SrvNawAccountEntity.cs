@@ -24,7 +24,7 @@ namespace QuaraNo.NawHelper.Entities
 
 		public uint? FkAccount { get { return GetValue<uint?>(QuaraNo.NawHelper.Entities.SrvNawAccountFields.FkAccount.Field); } set { this[QuaraNo.NawHelper.Entities.SrvNawAccountFields.FkAccount.Field] = value; } }
 
-		public uint? DateModified { get { return GetValue<uint?>(QuaraNo.NawHelper.Entities.SrvNawAccountFields.DateModified.Field); } set { this[QuaraNo.NawHelper.Entities.SrvNawAccountFields.DateModified.Field] = value; } }
+		public DateTime? DateModified { get { return GetValue<DateTime?>(QuaraNo.NawHelper.Entities.SrvNawAccountFields.DateModified.Field); } set { this[QuaraNo.NawHelper.Entities.SrvNawAccountFields.DateModified.Field] = value; } }
 
 
 
