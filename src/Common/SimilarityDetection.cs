@@ -16,6 +16,8 @@ namespace QuaraNo.NawHelper.Common
             // used to calculate similarity between a and b 
             int levenshteinDistance = LevenshteinDistance(a, b);
             int maxLength = Math.Max(a.Length, b.Length);
+            // Two empty strings are the same.
+            if (maxLength == 0) return 100;
             return 100 * (1 - (double)levenshteinDistance / maxLength);
         }
 
