@@ -695,10 +695,10 @@ public abstract class NawHelper<T> : QuaraNo.Common.Caching.ICacheControl, INawH
         else
         {
             // The contact description is built from first names or initials, then the initials in
-            // brackets when first names exist, then the prefix and the surname. Empty parts are
+            // brackets when both exist, then the prefix and the surname. Empty parts are
             // dropped by Combine. For example, "Jan", "J.", "van", "Dijk" gives "Jan (J.) van
             // Dijk", and no first names with "J.", "Dijk" gives "J. Dijk".
-            naw.Description = new List<string>() { model.FirstNames ?? model.Initials, !string.IsNullOrEmpty(model.FirstNames) ? "(" + model.Initials + ")" : null, model.Prefix, model.Surname }.Combine(" ").Slim();
+            naw.Description = new List<string>() { model.FirstNames ?? model.Initials, !string.IsNullOrEmpty(model.FirstNames) && !string.IsNullOrEmpty(model.Initials) ? "(" + model.Initials + ")" : null, model.Prefix, model.Surname }.Combine(" ").Slim();
             naw.Surname = model.Surname;
             naw.Prefix = model.Prefix;
             naw.FirstNames = model.FirstNames;
