@@ -75,6 +75,7 @@ public class MergeTests
         DateTime day = new(1980, 1, 1);
         uint[] born = Twins(day, day.AddYears(10));
         uint[] half = Twins(day);
+        uint[] same = Twins(day, day);
         uint[] marked = Twins();
         uint[] sleeping = Twins(inactive: true);
         string org = TestHost.Unique("Org");
@@ -86,6 +87,7 @@ public class MergeTests
 
         Assert.Empty(Pairs(born));
         Assert.Single(Pairs(half));
+        Assert.Single(Pairs(same));
         Assert.Empty(Pairs(marked));
         Assert.Empty(Pairs(sleeping));
         Assert.Empty(Pairs(orgs));
